@@ -1,9 +1,9 @@
 // Stand-in for SharePoint's context, site, web, lists and items (see the README): one web held in memory,
-// loaded once from the XML file that the appSetting "SPDataFile" names, relative to the application's folder.
+// loaded once from the XML file that the environment variable SP_DATA_FILE names, relative to the
+// application's folder.
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Web;
@@ -48,7 +48,7 @@ namespace Microsoft.SharePoint
 
         internal SPSite(HttpRequest request)
         {
-            Url = request.Url.GetLeftPart(UriPartial.Authority) + request.ApplicationPath.TrimEnd('/');
+            Url = request.Url.GetLeftPart(UriPartial.Authority);
             HostName = request.Url.Host;
             CatchAccessDeniedException = true;
         }
@@ -60,7 +60,7 @@ namespace Microsoft.SharePoint
     public class SPWeb : IDisposable
     {
         internal static readonly List<SPList> All = XDocument.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
-            ConfigurationManager.AppSettings["SPDataFile"])).Root.Elements("List").Select(list => new SPList(list)).ToList();
+            Environment.GetEnvironmentVariable("SP_DATA_FILE"))).Root.Elements("List").Select(list => new SPList(list)).ToList();
         private static readonly Guid WebId = Guid.NewGuid();
 
         internal SPWeb(SPSite site)
