@@ -94,6 +94,11 @@ namespace CustomLookupFieldWithAJAX
             }
             try
             {
+                // These must be found after the base call, which loads the template that contains
+                // them.
+                ErrorLabel = TemplateContainer.FindControl("ErrorLabel") as Label;
+                LookupHiddenValue = TemplateContainer.FindControl("LookupHiddenValue") as TextBox;
+                LookupValue = TemplateContainer.FindControl("LookupValue") as TextBox;
                 // We test if it is posisble to access the lookup list
                 using (web = SPContext.Current.Site.OpenWeb())
                 {
@@ -113,11 +118,6 @@ namespace CustomLookupFieldWithAJAX
                         AccessListOk = false;
                     }
                 }
-                // These must be found after the base call, which loads the template that contains
-                // them.
-                ErrorLabel = TemplateContainer.FindControl("ErrorLabel") as Label;
-                LookupHiddenValue = TemplateContainer.FindControl("LookupHiddenValue") as TextBox;
-                LookupValue = TemplateContainer.FindControl("LookupValue") as TextBox;
                 if (AccessListOk)
                 {
                     // Appending more than once would change the table id, so this assumes
@@ -321,10 +321,10 @@ namespace CustomLookupFieldWithAJAX
             sb.AppendFormat("\"{0}\")",ClientListValues);
             sb.Append("}");
             sb.Append("}");
-            // Clearing the box empties the suggestion table without a server call.
+            // Clearing the box empties the suggestion table and the chosen value without a server call.
             sb.Append("else if(this.value == '')");
             sb.Append("{");
-            sb.AppendFormat("var TheTarget=document.getElementById(\"{0}\");TheTarget.removeChild(TheTarget.tBodies[0]);TheTarget.appendChild(document.createElement('TBODY'));",ClientListValues);
+            sb.AppendFormat("var TheTarget=document.getElementById(\"{0}\");TheTarget.removeChild(TheTarget.tBodies[0]);TheTarget.appendChild(document.createElement('TBODY'));GetTargetFieldValue_{1}().value='';",ClientListValues,UniqueID);
             sb.Append("}");
             return sb.ToString();
         }

@@ -68,11 +68,15 @@ test('the new form suggests titles from the threshold on, and a click is saved',
   assert.match(await page.textContent('form'), /Country: Denmark/);
 });
 
-test('the edit form shows the stored value and saves a new one', async () => {
+test('the edit form shows the stored value, saves none once the box is emptied, and saves a new one', async () => {
   await openItem('Orders', 'Edit', 2);
   assert.equal(await page.inputValue('#Field0_LookupValue'), 'Denmark');
   assert.equal(await page.inputValue('#Field0_LookupHiddenValue'), '1;#Denmark');
-  await page.fill('#Field0_LookupValue', '');
+  await page.locator('#Field0_LookupValue').selectText();
+  await page.locator('#Field0_LookupValue').press('Backspace');
+  await page.click('#SaveButton');
+  assert.match(await page.textContent('form'), /Country: \s*Back/);
+  await openItem('Orders', 'Edit', 2);
   assert.deepEqual(await type('Field0', 'Au'), ['Austria']);
   await page.click('#LookupListValue_Field0 >> text=Austria');
   await page.click('#SaveButton');

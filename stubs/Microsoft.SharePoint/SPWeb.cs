@@ -118,7 +118,8 @@ namespace Microsoft.SharePoint
         public SPListItem GetItemById(int id) { return new SPListItem(this, id, new Dictionary<string, object>(Rows[id])); }
     }
 
-    // A copy of a stored item: Update validates every field of the list, then stores the copy.
+    // A copy of a stored item: Update validates every field of the list, then stores the copy
+    // with an empty value as null.
     public class SPListItem
     {
         private readonly SPList list;
@@ -152,7 +153,7 @@ namespace Microsoft.SharePoint
                     int id = new SPFieldLookupValue(value).LookupId;
                     value = id + ";#" + SPWeb.All.First(l => l.ID == new Guid(lookup.LookupList)).GetItemById(id)[lookup.LookupField];
                 }
-                values[field.InternalName] = value;
+                values[field.InternalName] = value == "" ? null : value;
             }
             if (ID == 0) ID = list.Rows.Count + 1;
             list.Rows[ID] = new Dictionary<string, object>(values);
