@@ -1,4 +1,4 @@
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.WebControls;
 
@@ -16,8 +16,8 @@ namespace CustomLookupFieldWithAJAX
         /// These are static and shared across requests, keyed by ContextId, so values from the
         /// editor survive until Update writes them.
         /// </summary>
-        private static Dictionary<int, uint> ItemLimitProp = new Dictionary<int, uint>();
-        private static Dictionary<int, uint> PrefixProp = new Dictionary<int, uint>();
+        private static ConcurrentDictionary<int, uint> ItemLimitProp = new ConcurrentDictionary<int, uint>();
+        private static ConcurrentDictionary<int, uint> PrefixProp = new ConcurrentDictionary<int, uint>();
         /*
          * Constructors
          */
@@ -68,9 +68,9 @@ namespace CustomLookupFieldWithAJAX
             // The cache entries are removed only after the save, so the static dictionaries do not
             // keep growing.
             if (ItemLimitProp.ContainsKey(ContextId))
-                ItemLimitProp.Remove(ContextId);
+                ItemLimitProp.TryRemove(ContextId, out _);
             if (PrefixProp.ContainsKey(ContextId))
-                PrefixProp.Remove(ContextId);
+                PrefixProp.TryRemove(ContextId, out _);
         }
         /*
          * Init Properties
