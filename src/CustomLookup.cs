@@ -67,10 +67,8 @@ namespace CustomLookupFieldWithAJAX
             base.Update();
             // The cache entries are removed only after the save, so the static dictionaries do not
             // keep growing.
-            if (ItemLimitProp.ContainsKey(ContextId))
-                ItemLimitProp.TryRemove(ContextId, out _);
-            if (PrefixProp.ContainsKey(ContextId))
-                PrefixProp.TryRemove(ContextId, out _);
+            ItemLimitProp.TryRemove(ContextId, out _);
+            PrefixProp.TryRemove(ContextId, out _);
         }
         /*
          * Init Properties
